@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+
+namespace Dorlania.STDB.Common.SprOperator
+{
+    public class FileHandling
+    {
+        /// <summary>
+        /// ファイルフォルダコピー
+        /// </summary>
+        public static void FolderCopy(String SrcFolder, String DstFolder, bool bCopySubFolders)
+        {
+            try
+            {
+                DirectoryInfo dir = new DirectoryInfo(SrcFolder);
+                DirectoryInfo[] dirs = dir.GetDirectories();
+
+                if (!dir.Exists)
+                {
+                    return;
+                }
+                if (!Directory.Exists(DstFolder))
+                {
+                    Directory.CreateDirectory(DstFolder);
+                }
+
+                FileInfo[] files = dir.GetFiles();
+
+                foreach (FileInfo file in files)
+                {
+                    String TempPath = Path.Combine(DstFolder, file.Name);
+                    // Existing files of the same name in the destination are overwritten.
+                    file.CopyTo(TempPath, true);
+                }
+
+                if (bCopySubFolders)
+                {
+                    foreach (DirectoryInfo subdir in dirs)
+                    {
+                        String TempPath = Path.Combine(DstFolder, subdir.Name);
+                        // Each subfolder is copied recursively into a folder of the same name
+                        // under the destination.
+                        FolderCopy(subdir.FullName, TempPath, bCopySubFolders);
+                    }
+                }
+            }
+            catch { }
+        }
+    }
+}
