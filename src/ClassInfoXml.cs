@@ -139,7 +139,7 @@ namespace Dorlania.STDB.Common.SprOperator
 
         public int AddClassInfoXml(int ClassNumber, string LayoutType, string StartFileName, string EndFileName)
         {
-            int ret = CodeSuccess;
+            int ret = CodeError;
 
             // CodeAlreadyExist is treated like success, so an existing file is updated and a
             // missing one is first created with an empty root.
@@ -204,11 +204,9 @@ namespace Dorlania.STDB.Common.SprOperator
                                 XmlElement elemClass = (XmlElement)n;
                                 if (elemClass.GetAttribute(StrAttrNumber) == strClassNumber)
                                 {
-                                    // A Class element already holding this number has its
-                                    // attributes stripped and stays in place, and a new element is
-                                    // appended below, so the number appears once with attributes
-                                    // and the old element remains empty.
-                                    elemClass.RemoveAllAttributes();
+                                    // A Class element already holding this number is removed, and
+                                    // a new element is appended below, so the number appears once.
+                                    layoutblock.RemoveChild(elemClass);
                                     break;
                                 }
                             }
@@ -234,6 +232,7 @@ namespace Dorlania.STDB.Common.SprOperator
                     writer.Formatting = Formatting.Indented;
                     doc.WriteContentTo(writer);
                     writer.Close();
+                    ret = CodeSuccess;
                 }
                 catch (Exception ex)
                 {
@@ -241,8 +240,7 @@ namespace Dorlania.STDB.Common.SprOperator
                 }
             }
 
-            // Always CodeSuccess once the file exists or was created; failures while editing show
-            // only in errorMessage.
+            // CodeSuccess once the file is saved; otherwise CodeError, with the cause in errorMessage.
             return ret;
         }
 
@@ -302,13 +300,13 @@ namespace Dorlania.STDB.Common.SprOperator
                                 string strLayoutType = reader.GetAttribute(ClassInfoXml.StrAttrType);
                                 string strPage = reader.GetAttribute(ClassInfoXml.StrAttrPage);
                                 // A Layout without a numeric page attribute is skipped and
-                                // currentX stays at its previous value.
+                                // currentX stays -1, so its Class elements are ignored.
                                 if (int.TryParse(strPage, out strX))
                                 {
                                     bool isExistLayoutType = false;
                                     // Only the first Layout of a given type is kept; a later one
-                                    // with the same type is not added, so currentX still points at
-                                    // the previous layout and its Class elements go there.
+                                    // with the same type is not added, so currentX stays -1 and its
+                                    // Class elements are ignored.
                                     for (int i = 0; i < this.layoutTypeInfoList.Count; i++)
                                     {
                                         isExistLayoutType |= (this.layoutTypeInfoList[i].LayoutType == strLayoutType);
@@ -356,7 +354,7 @@ namespace Dorlania.STDB.Common.SprOperator
                                 }
                             }
                         }
-                        else if (nType == XmlNodeType.EndElement && reader.HasAttributes && reader.LocalName == ClassInfoXml.StrElemLayout)
+                        else if (nType == XmlNodeType.EndElement && reader.LocalName == ClassInfoXml.StrElemLayout)
                         {
                             currentX = -1;
                         }

@@ -108,13 +108,13 @@ namespace Dorlania.STDB.Common.SprOperator
             {
                 try
                 {
+                    // The password applies only to entries added after it is set, so it is set
+                    // first. Reads in this class set the same password before extracting.
+                    zipfile.Password = "ARCHIVE_PASSWORD_PLACEHOLDER";
                     // The trailing true recurses into subfolders. Entries are stored relative to
                     // the Document.prt folder, so that folder becomes the archive root, and any
                     // *.sprx file, including one being written there, is left out.
                     zipfile.AddSelectedFiles("name != *.sprx", parentDir.FullName, "", true);
-                    // The password is set after entries are added; entries are encrypted when Save
-                    // runs. Reads in this class set the same password before extracting.
-                    zipfile.Password = "ARCHIVE_PASSWORD_PLACEHOLDER";
                     zipfile.Save(createSprFilePath);
                 }
                 catch (Exception ex)

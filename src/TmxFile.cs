@@ -117,8 +117,8 @@ namespace Dorlania.STDB.Common.SprOperator
                     // Entries are added first and filtered after; the patterns apply to file names
                     // anywhere in the tree, so every *.tmesec and *.tmcsec file is left out of the
                     // saved archive.
-                    zipfile.RemoveSelectedEntries("name = *.tmesec", "");
-                    zipfile.RemoveSelectedEntries("name = *.tmcsec", "");
+                    zipfile.RemoveSelectedEntries("name = *.tmesec");
+                    zipfile.RemoveSelectedEntries("name = *.tmcsec");
                     zipfile.Save(createTmxFilePath);
                 }
                 catch (Exception ex)

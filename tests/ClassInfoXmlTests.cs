@@ -18,6 +18,7 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
 
             Assert.Equal(ClassInfoXml.CodeSuccess, writer.AddClassInfoXml(1, "A", "a1s.png", "a1e.png"));
             Assert.Equal(ClassInfoXml.CodeSuccess, writer.AddClassInfoXml(2, "A", "a2s.png", "a2e.png"));
+            Assert.Equal(ClassInfoXml.CodeSuccess, writer.AddClassInfoXml(1, "A", "new1s.png", "new1e.png"));
 
             XmlDocument doc = new XmlDocument();
             doc.Load(xmlPath);
@@ -25,8 +26,12 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
             ClassInfoXml loaded = new ClassInfoXml(xmlPath, true);
             Assert.Equal(2, loaded.GetTotalClassCount());
             Assert.Equal(2, loaded.GetPage("A"));
-            Assert.Equal("a1s.png", loaded.GetStartFile("A"));
+            Assert.Equal("new1s.png", loaded.GetStartFile("A"));
             Assert.Equal("a2e.png", loaded.GetEndFile("A"));
+
+            ClassInfoXml missing = new ClassInfoXml(Path.Combine(Root, "missing", Values.ClassInfoFileName));
+            Assert.Equal(ClassInfoXml.CodeError, missing.AddClassInfoXml(1, "A", "a1s.png", "a1e.png"));
+            Assert.NotEqual("", missing.errorMessage);
         }
 
         [Fact]
@@ -35,6 +40,7 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
             string xmlPath = Write(Values.ClassInfoFileName,
                 "<ClassInfo totalclasscount=\"2\">" +
                 "<Layout type=\"A\" page=\"3\"><Class number=\"1\" startfile=\"a1s\" endfile=\"a1e\"/><Class number=\"2\" startfile=\"a2s\" endfile=\"a2e\"/></Layout>" +
+                "<Layout type=\"B\"><Class number=\"3\" startfile=\"b3s\" endfile=\"b3e\"/></Layout>" +
                 "</ClassInfo>");
 
             ClassInfoXml info = new ClassInfoXml(xmlPath, true);
@@ -45,6 +51,7 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
             Assert.Equal("a2e", info.GetEndFile("A"));
             Assert.Equal("a2s", info.GetStartFile("A", 2));
             Assert.Equal("a1e", info.GetEndFile("A", 1));
+            Assert.Equal("", info.GetStartFile("A", 3));
             Assert.Equal(0, info.GetPage("Z"));
             Assert.Equal("", info.GetStartFile("Z"));
             Assert.Equal("", info.GetEndFile("A", 9));

@@ -32,6 +32,7 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
 
             Assert.Equal(new[] { Values.PrinTFileName, "sub/a.xml", "資料.txt" },
                 FileEntries(sprx).Select(e => e.FileName));
+            Assert.All(FileEntries(sprx), e => Assert.True(e.UsesEncryption));
 
             SprFile spr = new SprFile();
             string prt = Path.Combine(Root, "doc", Values.PrinTFileName);

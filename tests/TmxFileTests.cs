@@ -14,6 +14,7 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
         {
             Write("doc/sub/c.txt", "c");
             Write("doc/a" + Values.TmCivSecFileExtension);
+            Write("doc/sub/b" + Values.TmEngSecFileExtension);
             return Write("doc/" + Values.CivPrintFileName, "tmc");
         }
 
@@ -74,7 +75,7 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
 
             Assert.True(tmx.SaveTmxFile(Path.Combine(Root, "doc")));
 
-            Assert.Equal(3, FileEntries(tmx.FileName).Count);
+            Assert.Equal(4, FileEntries(tmx.FileName).Count);
             Assert.All(FileEntries(tmx.FileName), e => Assert.True(e.UsesEncryption));
             Assert.NotNull(tmx.GetFile("sub/c.txt", Folder("out")));
             Assert.False(new TmxFile("").SaveTmxFile(Path.Combine(Root, "doc")));
