@@ -10,41 +10,38 @@ namespace Dorlania.STDB.Common.SprOperator
         /// </summary>
         public static void FolderCopy(String SrcFolder, String DstFolder, bool bCopySubFolders)
         {
-            try
+            DirectoryInfo dir = new DirectoryInfo(SrcFolder);
+
+            // A missing source copies nothing; any other I/O failure is thrown to the caller.
+            if (!dir.Exists)
             {
-                DirectoryInfo dir = new DirectoryInfo(SrcFolder);
-                DirectoryInfo[] dirs = dir.GetDirectories();
+                return;
+            }
+            DirectoryInfo[] dirs = dir.GetDirectories();
+            if (!Directory.Exists(DstFolder))
+            {
+                Directory.CreateDirectory(DstFolder);
+            }
 
-                if (!dir.Exists)
-                {
-                    return;
-                }
-                if (!Directory.Exists(DstFolder))
-                {
-                    Directory.CreateDirectory(DstFolder);
-                }
+            FileInfo[] files = dir.GetFiles();
 
-                FileInfo[] files = dir.GetFiles();
+            foreach (FileInfo file in files)
+            {
+                String TempPath = Path.Combine(DstFolder, file.Name);
+                // Existing files of the same name in the destination are overwritten.
+                file.CopyTo(TempPath, true);
+            }
 
-                foreach (FileInfo file in files)
+            if (bCopySubFolders)
+            {
+                foreach (DirectoryInfo subdir in dirs)
                 {
-                    String TempPath = Path.Combine(DstFolder, file.Name);
-                    // Existing files of the same name in the destination are overwritten.
-                    file.CopyTo(TempPath, true);
-                }
-
-                if (bCopySubFolders)
-                {
-                    foreach (DirectoryInfo subdir in dirs)
-                    {
-                        String TempPath = Path.Combine(DstFolder, subdir.Name);
-                        // Each subfolder is copied recursively into a folder of the same name
-                        // under the destination.
-                        FolderCopy(subdir.FullName, TempPath, bCopySubFolders);
-                    }
+                    String TempPath = Path.Combine(DstFolder, subdir.Name);
+                    // Each subfolder is copied recursively into a folder of the same name
+                    // under the destination.
+                    FolderCopy(subdir.FullName, TempPath, bCopySubFolders);
                 }
             }
-            catch { }
         }
     }
 }

@@ -20,6 +20,8 @@ namespace Dorlania.STDB.Common.SprOperator.Tests
             Assert.False(System.IO.Directory.Exists(Path.Combine(Root, "flat", "sub")));
             Assert.Equal("b", File.ReadAllText(Path.Combine(Root, "deep", "sub", "b.txt")));
             Assert.False(System.IO.Directory.Exists(Path.Combine(Root, "none")));
+            // A destination taken by a file fails the copy, and the caller is told.
+            Assert.ThrowsAny<IOException>(() => FileHandling.FolderCopy(src, Path.Combine(src, "a.txt"), false));
         }
     }
 }
