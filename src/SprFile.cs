@@ -69,7 +69,7 @@ namespace Dorlania.STDB.Common.SprOperator
 
             // The check ignores case, so "document.PRT" is accepted. The whole folder holding this
             // file is packed, not the file alone.
-            if (Path.GetFileName(savePrtFilePath).ToUpper() != "Document.prt".ToUpper())
+            if (Path.GetFileName(savePrtFilePath).ToUpper() != ConstMembers.SystemDefaultValueList.PrinTFileName.ToUpper())
                 return "指定したPrinTファイル名が「Document.prt」ではありません";
 
             FileInfo prtFileInfo;
@@ -419,7 +419,7 @@ namespace Dorlania.STDB.Common.SprOperator
             {
                 using (ZipFile zip1 = ZipFile.Read(this.fileName, opt))
                 {
-                    ZipEntry entry1 = zip1["ObjectData.xml"];
+                    ZipEntry entry1 = zip1[ConstMembers.SystemFileList.PresenObjectXmlFile];
                     if (entry1 != null)
                     {
                         bRet = false;
@@ -456,7 +456,7 @@ namespace Dorlania.STDB.Common.SprOperator
                 {
                     // A folder entry is stored with a trailing slash, so "Document/" matches only
                     // a root folder named Document. Any read error yields false.
-                    ZipEntry entry1 = zip1["Document/"];
+                    ZipEntry entry1 = zip1[ConstMembers.SystemDefaultValueList.PresenImageDirectory];
                     if (entry1 != null)
                     {
                         bRet = true;

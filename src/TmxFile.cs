@@ -412,7 +412,7 @@ namespace Dorlania.STDB.Common.SprOperator
             {
                 using (ZipFile zip1 = ZipFile.Read(this.fileName, opt))
                 {
-                    ZipEntry entry1 = zip1["ObjectData.xml"];
+                    ZipEntry entry1 = zip1[ConstMembers.SystemFileList.PresenObjectXmlFile];
                     if (entry1 != null)
                     {
                         bRet = false;
@@ -449,7 +449,7 @@ namespace Dorlania.STDB.Common.SprOperator
                 {
                     // Matches only a root-level folder entry named Document, stored with its
                     // trailing slash.
-                    ZipEntry entry1 = zip1["Document/"];
+                    ZipEntry entry1 = zip1[ConstMembers.SystemDefaultValueList.PresenImageDirectory];
                     if (entry1 != null)
                     {
                         bRet = true;
