@@ -150,7 +150,7 @@ namespace Dorlania.STDB.Common.SprOperator
                     // The page value is the count of "<LayoutType>*.png" files beside the XML
                     // file, e.g. A1.png, A2.png and A3.png give 3 for layout "A"; it is recounted
                     // on every add.
-                    int totalClassCount = getTotalPage(LayoutType);
+                    int totalPage = getTotalPage(LayoutType);
                     bool isExistLayoutType = false;
 
                     // XMLを読み込む
@@ -158,10 +158,10 @@ namespace Dorlania.STDB.Common.SprOperator
                     doc.Load(xmlPath);
 
                     // ルート要素を取得
-                    XmlNode rootList = doc.SelectSingleNode(string.Format("/{0}", StrRootClassInfo));
+                    XmlElement root = (XmlElement)doc.SelectSingleNode(string.Format("/{0}", StrRootClassInfo));
 
                     // レイアウト要素を検索
-                    foreach (XmlNode n0 in rootList.ChildNodes)
+                    foreach (XmlNode n0 in root.ChildNodes)
                     {
                         if (n0.LocalName == StrElemLayout)
                         {
@@ -175,7 +175,7 @@ namespace Dorlania.STDB.Common.SprOperator
                                     // stored value always equals the fresh png count.
                                     elemLayout.RemoveAttribute(StrAttrPage);
                                 }
-                                elemLayout.SetAttribute(StrAttrPage, totalClassCount.ToString());
+                                elemLayout.SetAttribute(StrAttrPage, totalPage.ToString());
                                 isExistLayoutType = true;
                             }
                         }
@@ -186,8 +186,8 @@ namespace Dorlania.STDB.Common.SprOperator
                     {
                         XmlElement elemLayout = doc.CreateElement(StrElemLayout);
                         elemLayout.SetAttribute(StrAttrType, LayoutType);
-                        elemLayout.SetAttribute(StrAttrPage, totalClassCount.ToString());
-                        rootList.AppendChild(elemLayout);
+                        elemLayout.SetAttribute(StrAttrPage, totalPage.ToString());
+                        root.AppendChild(elemLayout);
                     }
 
                     string strClassNumber = ClassNumber.ToString();
@@ -212,20 +212,16 @@ namespace Dorlania.STDB.Common.SprOperator
                             }
                         }
 
-                        XmlElement elemClass2 = doc.CreateElement(StrElemClass);
-                        elemClass2.SetAttribute(StrAttrNumber, strClassNumber);
-                        elemClass2.SetAttribute(StrAttrStartFile, StartFileName);
-                        elemClass2.SetAttribute(StrAttrEndFile, EndFileName);
-                        layoutblock.AppendChild(elemClass2);
+                        XmlElement newElemClass = doc.CreateElement(StrElemClass);
+                        newElemClass.SetAttribute(StrAttrNumber, strClassNumber);
+                        newElemClass.SetAttribute(StrAttrStartFile, StartFileName);
+                        newElemClass.SetAttribute(StrAttrEndFile, EndFileName);
+                        layoutblock.AppendChild(newElemClass);
                     }
 
                     // 総クラス数の属性値書き換えしておく
-                    int totalclasscount = layoutblock.ChildNodes.Count;
-                    string strTotalClassCount = string.Format("{0}", totalclasscount);
-
-                    XmlElement totalClassCountXml = (XmlElement)rootList;
-                    totalClassCountXml.RemoveAttribute(StrAttrTotalClassCount);
-                    totalClassCountXml.SetAttribute(StrAttrTotalClassCount, strTotalClassCount);
+                    root.RemoveAttribute(StrAttrTotalClassCount);
+                    root.SetAttribute(StrAttrTotalClassCount, layoutblock.ChildNodes.Count.ToString());
 
                     // ファイルを保存する
                     XmlTextWriter writer = new XmlTextWriter(this.xmlPath, System.Text.Encoding.UTF8);
@@ -253,8 +249,7 @@ namespace Dorlania.STDB.Common.SprOperator
                 string layoutFileSearchStr = string.Format("{0}*.png", layoutType);
                 // The search runs in the XML file's own folder; any I/O error leaves the count at
                 // 0 and records the message.
-                string[] d = Directory.GetFiles(Path.GetDirectoryName(this.xmlPath), layoutFileSearchStr);
-                page = d.Count();
+                page = Directory.GetFiles(Path.GetDirectoryName(this.xmlPath), layoutFileSearchStr).Count();
             }
             catch (Exception ex)
             {
@@ -281,7 +276,7 @@ namespace Dorlania.STDB.Common.SprOperator
             XmlNodeType nType;
             // Index into layoutTypeInfoList of the Layout being read, or -1 when no Layout is
             // open; Class elements are attached only while it is valid.
-            int currentX = -1;
+            int currentLayoutIndex = -1;
 
             try
             {
@@ -296,49 +291,49 @@ namespace Dorlania.STDB.Common.SprOperator
                             // ブロック情報
                             if (reader.HasAttributes && reader.LocalName == ClassInfoXml.StrElemLayout)
                             {
-                                int strX;
+                                int page;
                                 string strLayoutType = reader.GetAttribute(ClassInfoXml.StrAttrType);
                                 string strPage = reader.GetAttribute(ClassInfoXml.StrAttrPage);
                                 // A Layout without a numeric page attribute is skipped and
-                                // currentX stays -1, so its Class elements are ignored.
-                                if (int.TryParse(strPage, out strX))
+                                // currentLayoutIndex stays -1, so its Class elements are ignored.
+                                if (int.TryParse(strPage, out page))
                                 {
                                     bool isExistLayoutType = false;
                                     // Only the first Layout of a given type is kept; a later one
-                                    // with the same type is not added, so currentX stays -1 and its
-                                    // Class elements are ignored.
+                                    // with the same type is not added, so currentLayoutIndex stays
+                                    // -1 and its Class elements are ignored.
                                     for (int i = 0; i < this.layoutTypeInfoList.Count; i++)
                                     {
                                         isExistLayoutType |= (this.layoutTypeInfoList[i].LayoutType == strLayoutType);
                                     }
                                     if (!isExistLayoutType)
                                     {
-                                        this.layoutTypeInfoList.Add(new LayoutTypeInfo(strLayoutType, strX));
-                                        currentX = this.layoutTypeInfoList.Count - 1;
+                                        this.layoutTypeInfoList.Add(new LayoutTypeInfo(strLayoutType, page));
+                                        currentLayoutIndex = this.layoutTypeInfoList.Count - 1;
                                     }
                                 }
                             }
                             // ファイル情報
                             else if (reader.HasAttributes && reader.LocalName == ClassInfoXml.StrElemClass)
                             {
-                                int strClassNumber;
+                                int classNumber;
                                 string strStartFile = reader.GetAttribute(ClassInfoXml.StrAttrStartFile);
                                 string strEndFile = reader.GetAttribute(ClassInfoXml.StrAttrEndFile);
                                 string strNum = reader.GetAttribute(ClassInfoXml.StrAttrNumber);
-                                if (int.TryParse(strNum, out strClassNumber))
+                                if (int.TryParse(strNum, out classNumber))
                                 {
-                                    if (currentX >= 0 && currentX < layoutTypeInfoList.Count)
+                                    if (currentLayoutIndex >= 0 && currentLayoutIndex < layoutTypeInfoList.Count)
                                     {
                                         bool isExistClassNumber = false;
                                         // Within one layout the first Class with a given number
                                         // wins; later duplicates are ignored.
-                                        for (int i = 0; i < this.layoutTypeInfoList[currentX].FileInfo.Count; i++)
+                                        for (int i = 0; i < this.layoutTypeInfoList[currentLayoutIndex].FileInfo.Count; i++)
                                         {
-                                            isExistClassNumber |= (this.layoutTypeInfoList[currentX].FileInfo[i].ClassNumber == strClassNumber);
+                                            isExistClassNumber |= (this.layoutTypeInfoList[currentLayoutIndex].FileInfo[i].ClassNumber == classNumber);
                                         }
                                         if (!isExistClassNumber)
                                         {
-                                            this.layoutTypeInfoList[currentX].FileInfo.Add(new ImageFileInfo(strClassNumber, strStartFile, strEndFile));
+                                            this.layoutTypeInfoList[currentLayoutIndex].FileInfo.Add(new ImageFileInfo(classNumber, strStartFile, strEndFile));
                                         }
                                     }
                                 }
@@ -356,7 +351,7 @@ namespace Dorlania.STDB.Common.SprOperator
                         }
                         else if (nType == XmlNodeType.EndElement && reader.LocalName == ClassInfoXml.StrElemLayout)
                         {
-                            currentX = -1;
+                            currentLayoutIndex = -1;
                         }
                     }
                     reader.Close();
