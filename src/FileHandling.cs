@@ -27,19 +27,19 @@ namespace Dorlania.STDB.Common.SprOperator
 
             foreach (FileInfo file in files)
             {
-                String TempPath = Path.Combine(DstFolder, file.Name);
+                String dstPath = Path.Combine(DstFolder, file.Name);
                 // Existing files of the same name in the destination are overwritten.
-                file.CopyTo(TempPath, true);
+                file.CopyTo(dstPath, true);
             }
 
             if (bCopySubFolders)
             {
                 foreach (DirectoryInfo subdir in dirs)
                 {
-                    String TempPath = Path.Combine(DstFolder, subdir.Name);
+                    String dstPath = Path.Combine(DstFolder, subdir.Name);
                     // Each subfolder is copied recursively into a folder of the same name
                     // under the destination.
-                    FolderCopy(subdir.FullName, TempPath, bCopySubFolders);
+                    FolderCopy(subdir.FullName, dstPath, bCopySubFolders);
                 }
             }
         }

@@ -326,14 +326,14 @@ namespace Dorlania.STDB.Common.SprOperator
                     }
                     // The result is the path only if a folder of exactly that name exists under
                     // the target after extraction, whether newly extracted or already present.
-                    string file = Path.Combine(targetInfo.FullName, extractDirectoryName);
+                    string dirPath = Path.Combine(targetInfo.FullName, extractDirectoryName);
 
-                    if(file != null)
+                    if(dirPath != null)
                     {
-                        file = Path.GetFullPath(file);
-                        if(System.IO.Directory.Exists(file))
+                        dirPath = Path.GetFullPath(dirPath);
+                        if(System.IO.Directory.Exists(dirPath))
                         {
-                            ret = file;
+                            ret = dirPath;
                         }
                     }
                 }
@@ -417,10 +417,10 @@ namespace Dorlania.STDB.Common.SprOperator
 
             try
             {
-                using (ZipFile zip1 = ZipFile.Read(this.fileName, opt))
+                using (ZipFile zip = ZipFile.Read(this.fileName, opt))
                 {
-                    ZipEntry entry1 = zip1[ConstMembers.SystemFileList.PresenObjectXmlFile];
-                    if (entry1 != null)
+                    ZipEntry entry = zip[ConstMembers.SystemFileList.PresenObjectXmlFile];
+                    if (entry != null)
                     {
                         bRet = false;
                     }
@@ -452,12 +452,12 @@ namespace Dorlania.STDB.Common.SprOperator
 
             try
             {
-                using (ZipFile zip1 = ZipFile.Read(this.fileName, opt))
+                using (ZipFile zip = ZipFile.Read(this.fileName, opt))
                 {
                     // A folder entry is stored with a trailing slash, so "Document/" matches only
                     // a root folder named Document. Any read error yields false.
-                    ZipEntry entry1 = zip1[ConstMembers.SystemDefaultValueList.PresenImageDirectory];
-                    if (entry1 != null)
+                    ZipEntry entry = zip[ConstMembers.SystemDefaultValueList.PresenImageDirectory];
+                    if (entry != null)
                     {
                         bRet = true;
                     }

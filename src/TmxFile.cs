@@ -75,17 +75,17 @@ namespace Dorlania.STDB.Common.SprOperator
             if ( Path.GetFileName(saveTmFilePath).ToUpper() != DefaultDocumentFileName.ToUpper())
                 return "指定したファイル名が「"+DefaultDocumentFileName+"」ではありません";
 
-            FileInfo prtFileInfo;
+            FileInfo tmFileInfo;
 
             try
             {
-                prtFileInfo = new FileInfo(saveTmFilePath);
+                tmFileInfo = new FileInfo(saveTmFilePath);
             }
             catch
             {
                 return "保存するプリントファイル情報の取得に失敗しました。";
             }
-            if (!prtFileInfo.Exists)
+            if (!tmFileInfo.Exists)
             {
                 return "保存するプリントファイルが存在しませんでした。";
             }
@@ -94,7 +94,7 @@ namespace Dorlania.STDB.Common.SprOperator
 
             try
             {
-                parentDir = prtFileInfo.Directory;
+                parentDir = tmFileInfo.Directory;
             }
             catch
             {
@@ -323,14 +323,14 @@ namespace Dorlania.STDB.Common.SprOperator
                         }
                     }
                     // Returns the combined path only if that folder exists after extraction.
-                    string file = Path.Combine(targetInfo.FullName, extractDirectoryName);
+                    string dirPath = Path.Combine(targetInfo.FullName, extractDirectoryName);
 
-                    if(file != null)
+                    if(dirPath != null)
                     {
-                        file = Path.GetFullPath(file);
-                        if(System.IO.Directory.Exists(file))
+                        dirPath = Path.GetFullPath(dirPath);
+                        if(System.IO.Directory.Exists(dirPath))
                         {
-                            ret = file;
+                            ret = dirPath;
                         }
                     }
                 }
@@ -410,10 +410,10 @@ namespace Dorlania.STDB.Common.SprOperator
 
             try
             {
-                using (ZipFile zip1 = ZipFile.Read(this.fileName, opt))
+                using (ZipFile zip = ZipFile.Read(this.fileName, opt))
                 {
-                    ZipEntry entry1 = zip1[ConstMembers.SystemFileList.PresenObjectXmlFile];
-                    if (entry1 != null)
+                    ZipEntry entry = zip[ConstMembers.SystemFileList.PresenObjectXmlFile];
+                    if (entry != null)
                     {
                         bRet = false;
                     }
@@ -445,12 +445,12 @@ namespace Dorlania.STDB.Common.SprOperator
 
             try
             {
-                using (ZipFile zip1 = ZipFile.Read(this.fileName, opt))
+                using (ZipFile zip = ZipFile.Read(this.fileName, opt))
                 {
                     // Matches only a root-level folder entry named Document, stored with its
                     // trailing slash.
-                    ZipEntry entry1 = zip1[ConstMembers.SystemDefaultValueList.PresenImageDirectory];
-                    if (entry1 != null)
+                    ZipEntry entry = zip[ConstMembers.SystemDefaultValueList.PresenImageDirectory];
+                    if (entry != null)
                     {
                         bRet = true;
                     }
